@@ -28,6 +28,55 @@ namespace GalraVia
 			public bool isOK;
 		}
 
+		private bool isFilling;
+		private bool isEdit;
+		private bool nowInAddMode;
+		private int nowMode;
+		private int newCount;
+		private SongData[] addSong = new SongData[2001];
+
+		public Form1()
+		{
+			InitializeComponent();
+			setBtnAddtoDB(false);
+			clearEditArea();
+			initInterface(0);
+		}
+
+		/// <summary>
+		/// 0 編輯資料庫歌曲，1 編輯加歌辨識結果，2 新增歌曲
+		/// </summary>
+		public void setEditMode(int mode)
+		{
+			nowMode = mode;
+		}
+
+		/// <summary>
+		/// 0 列出資料庫所有歌曲，1 清空清單以放加歌辨識結果
+		/// </summary>
+		public void initInterface(int mode)
+		{
+			string[] shortSex = {"女", "男", "團"};
+			dbView.Items.Clear();
+			if (mode == 0)
+			{
+				var cmd = new SqliteCommand("SELECT * FROM qty_SongNew ORDER BY CAST(ID AS INTEGER)", Main.conn);
+				var reader = cmd.ExecuteReader();
+				while (reader.Read())
+				{
+					var newItem = new ListViewItem(reader["ID"].ToString());
+					newItem.SubItems.Add(Conversions.ToString(cmbType.Items[Conversions.ToInteger(reader["TypeID"].ToString()) - 1]));
+					newItem.SubItems.Add(reader["Word"].ToString());
+					newItem.SubItems.Add(shortSex[Conversions.ToInteger(reader["Sex"].ToString())]);
+					newItem.SubItems.Add(reader["SingerList"].ToString());
+					newItem.SubItems.Add(reader["Title"].ToString());
+					dbView.Items.Add(newItem);
+				}
+				reader.Close();
+				labShow.Text = string.Format("資料庫：{0} 首歌曲", dbView.Items.Count);
+			}
+		}
+
 		private void btnRecordFolder_Click(object sender, EventArgs e)
 		{
 			if (folder.ShowDialog() == DialogResult.OK)
@@ -769,6 +818,50 @@ namespace GalraVia
 			}
 			
 			return lastID;
+		}
+
+		/// <summary>
+		/// 新增歌曲：編輯區存成新的一筆
+		/// </summary>
+		public void addNewSong()
+		{
+			string singer = txtSingerList.Text;
+			if (Strings.InStr(singer, "&") > 0)
+			{
+				singer = Strings.Mid(singer, 1, Strings.InStr(singer, "&") - 1);
+			}
+			if (insertSong(txtID.Text, txtTitle.Text, singer, txtSingerList.Text.Replace("&", "、"), cmbSex.SelectedIndex, txtWord.Text, cmbType.SelectedIndex + 1, cmbChannel.SelectedIndex + 1, txtFilename.Text, txtPath.Text) > 0)
+			{
+				labStatus.Text = "新增成功";
+			}
+			setBtnSave(false);
+			isEdit = false;
+			setEditMode(0);
+			initInterface(0);
+		}
+
+		/// <summary>
+		/// 寫入一首新歌到 Tbl_Song（歌手、注音、筆劃同 saveData）
+		/// </summary>
+		public int insertSong(string id, string title, string singer, string singerList, int sex, string word, int type, int channel, string filename, string path)
+		{
+			int singerId = checked((int)getSingerID(singer, sex));
+			string newSql = "INSERT INTO Tbl_Song (Song_ID, Song_Title, Song_Singer, Song_SingerList, Song_Word, Song_Type, Song_Channel, Song_Filename, Song_Path, Song_Juyin, Song_Stroke) VALUES (@id, @title, @singer, @singerList, @word, @type, @channel, @filename, @path, @juyin, @stroke)";
+			using (var cmd = new SqliteCommand(newSql, Main.conn))
+			{
+				cmd.Parameters.AddWithValue("@id", id);
+				cmd.Parameters.AddWithValue("@title", title);
+				cmd.Parameters.AddWithValue("@singer", singerId);
+				cmd.Parameters.AddWithValue("@singerList", singerList);
+				cmd.Parameters.AddWithValue("@word", word);
+				cmd.Parameters.AddWithValue("@type", type);
+				cmd.Parameters.AddWithValue("@channel", channel);
+				cmd.Parameters.AddWithValue("@filename", filename);
+				cmd.Parameters.AddWithValue("@path", path);
+				cmd.Parameters.AddWithValue("@juyin", getJuyin(title));
+				cmd.Parameters.AddWithValue("@stroke", getStroke(title));
+				return cmd.ExecuteNonQuery();
+			}
 		}
 	}
 }
