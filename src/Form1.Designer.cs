@@ -8,7 +8,7 @@ namespace GalraVia
 		internal TextBox txtRecordPath, txtID, txtTitle, txtSingerList, txtWord, txtFilename, txtPath;
 		internal ComboBox cmbSex, cmbType, cmbChannel, cmbDefaultChannel, cmbB1, cmbB2, cmbB3, cmbB4;
 		internal Label labCheckFile, labStatus, labNewID, labShow, dragArea;
-		internal Button btnRecordFolder, btnSave, btnDelete, btnAddtoDB;
+		internal Button btnRecordFolder, btnSave, btnDelete, btnAddtoDB, btnNew;
 		internal ListView dbView;
 
 		private void InitializeComponent()
@@ -40,6 +40,7 @@ namespace GalraVia
 			btnSave = new Button();
 			btnDelete = new Button();
 			btnAddtoDB = new Button();
+			btnNew = new Button();
 			dbView = new ListView();
 
 			// 歌曲清單
@@ -55,6 +56,7 @@ namespace GalraVia
 			dbView.Columns.Add("性別", 45);
 			dbView.Columns.Add("歌手", 150);
 			dbView.Columns.Add("曲名", 210);
+			dbView.SelectedIndexChanged += dbView_SelectedIndexChanged;
 			labShow.Location = new Point(10, 12);
 			labShow.AutoSize = true;
 
@@ -72,6 +74,11 @@ namespace GalraVia
 				if (editors[i] is ComboBox)
 				{
 					((ComboBox)editors[i]).DropDownStyle = ComboBoxStyle.DropDownList;
+					((ComboBox)editors[i]).SelectedIndexChanged += editField_Changed;
+				}
+				else if (editors[i] != txtID)
+				{
+					editors[i].TextChanged += editField_Changed;
 				}
 				Controls.Add(editors[i]);
 			}
@@ -79,6 +86,10 @@ namespace GalraVia
 			labNewID.AutoSize = true;
 			labCheckFile.Location = new Point(630, 315);
 			labCheckFile.AutoSize = true;
+			btnNew.Text = "新增";
+			btnNew.Location = new Point(630, 340);
+			btnNew.Size = new Size(80, 28);
+			btnNew.Click += btnNew_Click;
 			btnSave.Text = "儲存";
 			btnSave.Location = new Point(720, 340);
 			btnSave.Size = new Size(80, 28);
@@ -127,7 +138,7 @@ namespace GalraVia
 			labStatus.Location = new Point(630, 578);
 			labStatus.AutoSize = true;
 
-			Controls.AddRange(new Control[] {dbView, labShow, labNewID, labCheckFile, btnSave, btnDelete, cmbDefaultChannel, dragArea, btnAddtoDB, txtRecordPath, btnRecordFolder, labStatus});
+			Controls.AddRange(new Control[] {dbView, labShow, labNewID, labCheckFile, btnNew, btnSave, btnDelete, cmbDefaultChannel, dragArea, btnAddtoDB, txtRecordPath, btnRecordFolder, labStatus});
 			ClientSize = new Size(960, 610);
 			Text = "歌曲資料庫編輯";
 		}

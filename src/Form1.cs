@@ -111,11 +111,8 @@ namespace GalraVia
 				cmbChannel.Text = Conversions.ToString(cmbChannel.Items[cmbChannel.SelectedIndex]);
 				txtFilename.Text = reader["Filename"].ToString();
 				txtPath.Text = reader["Path"].ToString();
-				// Strings.InStr(a, b) looks for the path inside this fixed list, not the list
-				// inside the path, so only a path that is itself a substring of it (for example
-				// "youtube" or "url") is treated as cloud; a full web address is checked as a
-				// local file.
-				if (Strings.InStr("youtube|bilibili|facebook|url", txtPath.Text.ToLower()) == 0)
+				// A path that holds any of these keywords is a cloud song, not a local file.
+				if (Array.Exists("youtube|bilibili|facebook|url".Split('|'), key => Strings.InStr(txtPath.Text.ToLower(), key) > 0) == false)
 				{
 					if (File.Exists(txtPath.Text.TrimEnd('\\') + @"\" + txtFilename.Text) == false)
 					{
@@ -818,6 +815,34 @@ namespace GalraVia
 			}
 			
 			return lastID;
+		}
+
+		/// <summary>
+		/// 點選清單：資料庫歌曲讀入編輯區
+		/// </summary>
+		private void dbView_SelectedIndexChanged(object sender, EventArgs e)
+		{
+			if (dbView.SelectedItems.Count == 0)
+			{
+				return;
+			}
+			getData(dbView.SelectedItems[0].Text);
+		}
+
+		private void editField_Changed(object sender, EventArgs e)
+		{
+			if (!isFilling)
+			{
+				isEdit = true;
+				setBtnSave(true);
+			}
+		}
+
+		private void btnNew_Click(object sender, EventArgs e)
+		{
+			clearEditArea();
+			txtID.Text = (lastSongID() + 1).ToString();
+			setEditMode(2);
 		}
 
 		/// <summary>

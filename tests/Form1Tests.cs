@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
 using Microsoft.Data.Sqlite;
@@ -64,6 +65,30 @@ namespace GalraVia.Tests
 			return texts;
 		}
 
+		private void select(int index)
+		{
+			form.dbView.Items[index].Selected = true;
+		}
+
+		// 下一個 Yes/No 問題回答 Yes
+		private static void answerYes()
+		{
+			var timer = new Timer { Interval = 50 };
+			timer.Tick += (s, e) =>
+			{
+				foreach (Form f in Application.OpenForms)
+				{
+					if (f.Modal)
+					{
+						timer.Stop();
+						f.DialogResult = DialogResult.Yes;
+						break;
+					}
+				}
+			};
+			timer.Start();
+		}
+
 		[Fact]
 		public void J1_StartListsEverySong()
 		{
@@ -71,6 +96,80 @@ namespace GalraVia.Tests
 			start();
 			Assert.Equal(3, form.dbView.Items.Count);
 			Assert.Equal(new[] {"10002", "英語", "2", "團", "樂團乙、歌手甲", "Love Song"}, row(1));
+		}
+
+		[Fact]
+		public void J2_PickingASongFillsTheEditAreaAndChecksItsFile()
+		{
+			seedSongs();
+			start();
+			select(0);
+			Assert.Equal(Color.Green, form.labCheckFile.ForeColor);
+			Assert.Equal("第一首歌", form.txtTitle.Text);
+			Assert.False(form.btnSave.Enabled);
+			select(1);
+			Assert.Equal(Color.Red, form.labCheckFile.ForeColor);
+			Assert.Equal("樂團乙&歌手甲", form.txtSingerList.Text);
+			Assert.Equal("MV", form.cmbChannel.Text);
+			select(2);
+			Assert.Equal(Color.Blue, form.labCheckFile.ForeColor);
+		}
+
+		[Fact]
+		public void J3_SavingASongUpdatesItAndCreatesOrResexesTheSinger()
+		{
+			seedSongs();
+			start();
+			select(0);
+			form.txtTitle.Text = "新歌";
+			form.txtSingerList.Text = "新人&歌手甲";
+			form.cmbSex.SelectedIndex = 1;
+			Assert.True(form.btnSave.Enabled);
+			form.btnSave.PerformClick();
+			Assert.Equal("新人、歌手甲", query(Main.conn, "SELECT Song_SingerList FROM Tbl_Song WHERE Song_Title = @p0 AND Song_Juyin = @p1 AND Song_Stroke = 13 AND Song_ID = '10001'", "新歌", "ㄒㄍ"));
+			Assert.Equal(1L, query(Main.conn, "SELECT Singer_Sex FROM Tbl_Singer JOIN Tbl_Song ON Song_Singer = Singer_ID WHERE Singer_Name = @p0", "新人"));
+			select(1);
+			form.cmbSex.SelectedIndex = 1;
+			form.btnSave.PerformClick();
+			Assert.Equal(1L, query(Main.conn, "SELECT Singer_Sex FROM Tbl_Singer JOIN Tbl_Song ON Song_Singer = Singer_ID WHERE Singer_ID = 2 AND Song_ID = '10002'"));
+		}
+
+		[Fact]
+		public void J4_DeletingASongAfterYesRemovesIt()
+		{
+			seedSongs();
+			start();
+			select(0);
+			answerYes();
+			form.btnDelete.PerformClick();
+			Assert.Equal(0L, query(Main.conn, "SELECT COUNT(*) FROM Tbl_Song WHERE Song_ID = '10001'"));
+			Assert.Equal(2, form.dbView.Items.Count);
+		}
+
+		[Fact]
+		public void J5_NewSongTakesTheNextIdAndIsInserted()
+		{
+			seedSongs();
+			start();
+			form.btnNew.PerformClick();
+			Assert.Equal("10004", form.txtID.Text);
+			form.txtTitle.Text = "新歌";
+			form.txtSingerList.Text = "歌手甲&樂團乙";
+			form.txtWord.Text = "2";
+			form.cmbSex.SelectedIndex = 0;
+			form.cmbType.SelectedIndex = 1;
+			form.cmbChannel.SelectedIndex = 0;
+			form.btnSave.PerformClick();
+			Assert.Equal("歌手甲、樂團乙", query(Main.conn, "SELECT Song_SingerList FROM Tbl_Song WHERE Song_ID = '10004' AND Song_Title = @p0 AND Song_Singer = 1 AND Song_Type = 2 AND Song_Juyin = @p1", "新歌", "ㄒㄍ"));
+			Assert.Equal(4, form.dbView.Items.Count);
+		}
+
+		[Fact]
+		public void J5_NewSongInAnEmptyDatabaseStartsAtSongIDDigits()
+		{
+			start();
+			form.btnNew.PerformClick();
+			Assert.Equal("10001", form.txtID.Text);
 		}
 	}
 }
