@@ -127,6 +127,7 @@ namespace GalraVia
 			btnAddtoDB.Text = "加入資料庫";
 			btnAddtoDB.Location = new Point(630, 530);
 			btnAddtoDB.Size = new Size(120, 28);
+			btnAddtoDB.Click += btnAddtoDB_Click;
 
 			// 錄音資料夾與狀態列
 			txtRecordPath.Location = new Point(10, 575);

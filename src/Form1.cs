@@ -339,9 +339,8 @@ namespace GalraVia
 					foreach (string file in filesInFolder)
 					{
 						string ext = Path.GetExtension(file).ToLower();
-						// Containment test against one joined string: an empty extension returns 1
-						// from InStr and is accepted, and fragments such as ".mp" also match.
-						if (Strings.InStr(".mp4|.mpg|.mpeg|.mkv|.avi|.mov", ext) > 0)
+						// The extension must match one of the listed ones whole, delimiters included.
+						if (Strings.InStr("|.mp4|.mpg|.mpeg|.mkv|.avi|.mov|", "|" + ext + "|") > 0)
 						{
 							if (File.Exists(file))
 							{
@@ -363,7 +362,7 @@ namespace GalraVia
 				{
 					// 檔案：檢查副檔名
 					string ext = Path.GetExtension(filePath).ToLower();
-					if (Strings.InStr(".mp4|.mpg|.mpeg|.mkv|.avi|.mov", ext) == 0)
+					if (Strings.InStr("|.mp4|.mpg|.mpeg|.mkv|.avi|.mov|", "|" + ext + "|") == 0)
 					{
 						badSong++;
 					}
@@ -524,10 +523,10 @@ namespace GalraVia
 					newItem.SubItems.Add(title);
 					dbView.Items.Add(newItem);
 					
-					// The ID uses the file counter i, not goodSong, so a skipped file leaves a
-					// gap. Example: last ID 1000 with the second of three files rejected gives
-					// 1001 and 1003.
-					addSong[goodSong].ID = (lastSongId + i).ToString();
+					// The ID counts recognized songs only, so a skipped file leaves no gap.
+					// Example: last ID 1000 with the second of three files rejected gives
+					// 1001 and 1002.
+					addSong[goodSong].ID = (lastSongId + goodSong).ToString();
 					addSong[goodSong].Lang = pgnage;
 					addSong[goodSong].SingerList = singer;
 					addSong[goodSong].Sex = sex;
@@ -818,7 +817,7 @@ namespace GalraVia
 		}
 
 		/// <summary>
-		/// 點選清單：資料庫歌曲讀入編輯區
+		/// 點選清單：資料庫歌曲讀入編輯區，加歌模式則讀入辨識結果
 		/// </summary>
 		private void dbView_SelectedIndexChanged(object sender, EventArgs e)
 		{
@@ -826,7 +825,28 @@ namespace GalraVia
 			{
 				return;
 			}
-			getData(dbView.SelectedItems[0].Text);
+			if (!nowInAddMode)
+			{
+				getData(dbView.SelectedItems[0].Text);
+				return;
+			}
+			int serial = dbView.SelectedIndices[0] + 1;
+			isFilling = true;
+			txtID.Text = addSong[serial].ID;
+			txtTitle.Text = addSong[serial].Title;
+			txtSingerList.Text = addSong[serial].SingerList.Replace("&", "、");
+			txtWord.Text = addSong[serial].Word.ToString();
+			cmbSex.SelectedIndex = addSong[serial].Sex;
+			cmbType.SelectedIndex = cmbType.Items.IndexOf(addSong[serial].Lang);
+			cmbChannel.SelectedIndex = addSong[serial].Channel - 1;
+			txtFilename.Text = addSong[serial].filename;
+			txtPath.Text = addSong[serial].dir;
+			labNewID.Text = serial.ToString();
+			setEditMode(1);
+			setBtnSave(false);
+			setBtnDelete(true);
+			isEdit = false;
+			isFilling = false;
 		}
 
 		private void editField_Changed(object sender, EventArgs e)
@@ -887,6 +907,28 @@ namespace GalraVia
 				cmd.Parameters.AddWithValue("@stroke", getStroke(title));
 				return cmd.ExecuteNonQuery();
 			}
+		}
+
+		/// <summary>
+		/// 辨識正確的加歌結果寫入資料庫
+		/// </summary>
+		private void btnAddtoDB_Click(object sender, EventArgs e)
+		{
+			int added = 0;
+			for (int i = 1; i <= newCount; i++)
+			{
+				if (addSong[i].isOK)
+				{
+					added += insertSong(addSong[i].ID, addSong[i].Title, addSong[i].Singer, addSong[i].SingerList.Replace("&", "、"), addSong[i].Sex, addSong[i].Word.ToString(), cmbType.Items.IndexOf(addSong[i].Lang) + 1, addSong[i].Channel, addSong[i].filename, addSong[i].dir);
+				}
+			}
+			nowInAddMode = false;
+			newCount = 0;
+			setBtnAddtoDB(false);
+			clearEditArea();
+			setEditMode(0);
+			initInterface(0);
+			labStatus.Text = string.Format("已加入 {0} 首歌曲到資料庫。", added);
 		}
 	}
 }

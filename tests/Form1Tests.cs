@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
 using Microsoft.Data.Sqlite;
 using Xunit;
@@ -89,6 +90,27 @@ namespace GalraVia.Tests
 			timer.Start();
 		}
 
+		// 拖放：兩個可辨識的檔名、一個只有一段的檔名，以及放著兩個非影音檔的資料夾
+		private DragEventArgs drop()
+		{
+			seedSongs();
+			start();
+			form.cmbB1.Text = "歌手";
+			form.cmbB2.Text = "曲名";
+			form.cmbB3.Text = "語系";
+			form.cmbB4.Text = "性別";
+			string sub = Directory.CreateDirectory(Path.Combine(dir, "sub")).FullName;
+			string[] names = {"歌手甲&歌手乙_Love Song 情歌_國語_男.mp4", "單名.mp4", "歌手丙_舞曲(MV).MKV", Path.Combine("sub", "歌手丁_說明"), Path.Combine("sub", "歌手丁_片段.mp")};
+			foreach (string name in names)
+			{
+				File.WriteAllText(Path.Combine(dir, name), "");
+			}
+			var e = new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] {Path.Combine(dir, names[0]), Path.Combine(dir, names[1]), Path.Combine(dir, names[2]), sub}), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.None);
+			typeof(Control).GetMethod("OnDragEnter", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form.dragArea, new object[] {e});
+			typeof(Control).GetMethod("OnDragDrop", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form.dragArea, new object[] {e});
+			return e;
+		}
+
 		[Fact]
 		public void J1_StartListsEverySong()
 		{
@@ -170,6 +192,63 @@ namespace GalraVia.Tests
 			start();
 			form.btnNew.PerformClick();
 			Assert.Equal("10001", form.txtID.Text);
+		}
+
+		[Fact]
+		public void J6_DropRecognizesVideoNamesIntoTheChosenFields()
+		{
+			Assert.Equal(DragDropEffects.Copy, drop().Effect);
+			Assert.Equal("辨識結果：成功 2 首歌曲，失敗 3 首歌曲。", form.labStatus.Text);
+			Assert.Equal(new[] {"待編", "國語", "4", "男", "歌手甲、歌手乙", "Love Song 情歌"}, row(0));
+			Assert.NotEqual(Color.Red, form.dbView.Items[0].ForeColor);
+			Assert.Equal(Color.Red, form.dbView.Items[1].ForeColor);
+			Assert.True(form.btnAddtoDB.Enabled);
+			select(0);
+			Assert.Equal("10004", form.txtID.Text);
+			Assert.Equal("歌手甲、歌手乙", form.txtSingerList.Text);
+			select(1);
+			Assert.Equal("10005", form.txtID.Text);
+			Assert.Equal("MV", form.cmbChannel.Text);
+			Assert.Equal("2", form.labNewID.Text);
+		}
+
+		[Fact]
+		public void J7_CorrectedSongIsStoredBackWithItsFirstSinger()
+		{
+			drop();
+			select(1);
+			form.txtSingerList.Text = "歌手丙、歌手丁";
+			form.cmbType.SelectedIndex = 1;
+			form.btnSave.PerformClick();
+			Assert.Equal(new[] {"10005", "台語", "3", "女", "歌手丙&歌手丁", "舞曲(MV)"}, row(1));
+			Assert.NotEqual(Color.Red, form.dbView.Items[1].ForeColor);
+			form.btnAddtoDB.PerformClick();
+			Assert.Equal("歌手丙、歌手丁", query(Main.conn, "SELECT Song_SingerList FROM Tbl_Song JOIN Tbl_Singer ON Song_Singer = Singer_ID WHERE Song_ID = '10005' AND Song_Type = 2 AND Song_Channel = 3 AND Singer_Name = @p0", "歌手丙"));
+		}
+
+		[Fact]
+		public void J8_RemovingARecognizedSongKeepsTheRestAligned()
+		{
+			drop();
+			select(0);
+			answerYes();
+			form.btnDelete.PerformClick();
+			Assert.Single(form.dbView.Items);
+			select(0);
+			Assert.Equal("舞曲(MV)", form.txtTitle.Text);
+			Assert.Equal("10005", form.txtID.Text);
+		}
+
+		[Fact]
+		public void J9_AddToDatabaseWritesOnlyTheGoodSongs()
+		{
+			drop();
+			form.btnAddtoDB.PerformClick();
+			Assert.Equal("歌手甲、歌手乙", query(Main.conn, "SELECT Song_SingerList FROM Tbl_Song WHERE Song_ID = '10004' AND Song_Singer = 1 AND Song_Type = 1 AND Song_Channel = 1 AND Song_Word = 4 AND Song_Path = @p0", dir));
+			Assert.Equal(1L, query(Main.conn, "SELECT Singer_Sex FROM Tbl_Singer WHERE Singer_ID = 1"));
+			Assert.Equal(0L, query(Main.conn, "SELECT COUNT(*) FROM Tbl_Song WHERE Song_ID = '10005'"));
+			Assert.Equal("已加入 1 首歌曲到資料庫。", form.labStatus.Text);
+			Assert.Equal(4, form.dbView.Items.Count);
 		}
 	}
 }
