@@ -324,9 +324,9 @@ namespace GalraVia
 			string[] dragFiles = (string[])e.Data.GetData(DataFormats.FileDrop);
 			int goodSong = 0;
 			int badSong = 0;
-			// Slot 0 is never used, so at most 2000 files fit; a larger drop overflows the array
-			// with an IndexOutOfRangeException.
-			string[] goodFile = new string[2001];
+			// Slot 0 is never used; the array holds every dropped file and grows by each folder's
+			// files, so a drop of any size fits.
+			string[] goodFile = new string[dragFiles.Length + 1];
 			string[] shortSex = {"女", "男", "團"};
 			
 			foreach (string filePath in dragFiles)
@@ -336,6 +336,7 @@ namespace GalraVia
 				{
 					// 資料夾：遞迴搜尋所有影音檔案
 					string[] filesInFolder = Directory.GetFiles(filePath, "*.*", SearchOption.AllDirectories);
+					Array.Resize(ref goodFile, goodFile.Length + filesInFolder.Length);
 					foreach (string file in filesInFolder)
 					{
 						string ext = Path.GetExtension(file).ToLower();
@@ -398,6 +399,7 @@ namespace GalraVia
 				
 				int ngCount = goodSong;
 				goodSong = 0;
+				addSong = new SongData[ngCount + 1];
 				
 				// 處理每個檔案
 				for (int i = 1; i <= ngCount; i++)

@@ -105,7 +105,12 @@ namespace GalraVia.Tests
 			{
 				File.WriteAllText(Path.Combine(dir, name), "");
 			}
-			var e = new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] {Path.Combine(dir, names[0]), Path.Combine(dir, names[1]), Path.Combine(dir, names[2]), sub}), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.None);
+			return drop(Path.Combine(dir, names[0]), Path.Combine(dir, names[1]), Path.Combine(dir, names[2]), sub);
+		}
+
+		private DragEventArgs drop(params string[] paths)
+		{
+			var e = new DragEventArgs(new DataObject(DataFormats.FileDrop, paths), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.None);
 			typeof(Control).GetMethod("OnDragEnter", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form.dragArea, new object[] {e});
 			typeof(Control).GetMethod("OnDragDrop", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form.dragArea, new object[] {e});
 			return e;
@@ -210,6 +215,20 @@ namespace GalraVia.Tests
 			Assert.Equal("10005", form.txtID.Text);
 			Assert.Equal("MV", form.cmbChannel.Text);
 			Assert.Equal("2", form.labNewID.Text);
+		}
+
+		[Fact]
+		public void J6_DropOfMoreThan2000VideosListsThemAll()
+		{
+			start();
+			string many = Directory.CreateDirectory(Path.Combine(dir, "many")).FullName;
+			for (int i = 1; i <= 2001; i++)
+			{
+				File.WriteAllText(Path.Combine(many, "國語_歌手_女_歌" + i + ".mp4"), "");
+			}
+			drop(many);
+			Assert.Equal("辨識結果：成功 2001 首歌曲，失敗 0 首歌曲。", form.labStatus.Text);
+			Assert.Equal(2001, form.dbView.Items.Count);
 		}
 
 		[Fact]
