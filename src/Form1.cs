@@ -233,13 +233,13 @@ namespace GalraVia
 			newsong.ID = txtID.Text;
 			newsong.Lang = cmbType.Text;
 			newsong.Title = txtTitle.Text;
-			// Here the list is converted from "、" back to "&" for storage, and the first singer is
-			// cut at "、"; this is the reverse of the separators used in saveData.
+			// The list is stored with "&" between singers, whether "、" or "&" was typed, and the
+			// first singer is cut at "&", as the drop does.
 			newsong.SingerList = txtSingerList.Text.Replace("、", "&");
-			newsong.Singer = txtSingerList.Text;
-			if (Strings.InStr(newsong.Singer, "、") > 0)
+			newsong.Singer = newsong.SingerList;
+			if (Strings.InStr(newsong.Singer, "&") > 0)
 			{
-				newsong.Singer = Strings.Mid(newsong.Singer, 1, Strings.InStr(newsong.Singer, "、") - 1);
+				newsong.Singer = Strings.Mid(newsong.Singer, 1, Strings.InStr(newsong.Singer, "&") - 1);
 			}
 			if (Versioned.IsNumeric(txtWord.Text))
 			{

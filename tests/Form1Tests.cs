@@ -241,7 +241,11 @@ namespace GalraVia.Tests
 			form.btnSave.PerformClick();
 			Assert.Equal(new[] {"10005", "台語", "3", "女", "歌手丙&歌手丁", "舞曲(MV)"}, row(1));
 			Assert.NotEqual(Color.Red, form.dbView.Items[1].ForeColor);
+			select(0);
+			form.txtSingerList.Text = "歌手戊&歌手己";
+			form.btnSave.PerformClick();
 			form.btnAddtoDB.PerformClick();
+			Assert.Equal("歌手戊、歌手己", query(Main.conn, "SELECT Song_SingerList FROM Tbl_Song JOIN Tbl_Singer ON Song_Singer = Singer_ID WHERE Song_ID = '10004' AND Singer_Name = @p0", "歌手戊"));
 			Assert.Equal("歌手丙、歌手丁", query(Main.conn, "SELECT Song_SingerList FROM Tbl_Song JOIN Tbl_Singer ON Song_Singer = Singer_ID WHERE Song_ID = '10005' AND Song_Type = 2 AND Song_Channel = 3 AND Singer_Name = @p0", "歌手丙"));
 		}
 
