@@ -192,6 +192,11 @@ namespace GalraVia
 			
 			// Get singer ID and get or create singer in database
 			int singerId = checked((int)getSingerID(singer, cmbSex.SelectedIndex));
+			// 0: the singer could not be added and a message box has been shown; the song is not updated.
+			if (singerId == 0)
+			{
+				return;
+			}
 			
 			// Generate juyin and stroke
 			string juyin = getJuyin(txtTitle.Text);
@@ -893,6 +898,10 @@ namespace GalraVia
 		public int insertSong(string id, string title, string singer, string singerList, int sex, string word, int type, int channel, string filename, string path)
 		{
 			int singerId = checked((int)getSingerID(singer, sex));
+			if (singerId == 0)
+			{
+				return 0;
+			}
 			string newSql = "INSERT INTO Tbl_Song (Song_ID, Song_Title, Song_Singer, Song_SingerList, Song_Word, Song_Type, Song_Channel, Song_Filename, Song_Path, Song_Juyin, Song_Stroke) VALUES (@id, @title, @singer, @singerList, @word, @type, @channel, @filename, @path, @juyin, @stroke)";
 			using (var cmd = new SqliteCommand(newSql, Main.conn))
 			{
