@@ -877,6 +877,12 @@ namespace GalraVia
 		/// </summary>
 		public void addNewSong()
 		{
+			// A song saved with no sex, language or channel chosen could no longer be listed or shown.
+			if (cmbSex.SelectedIndex < 0 | cmbType.SelectedIndex < 0 | cmbChannel.SelectedIndex < 0)
+			{
+				labStatus.Text = "請選擇性別、語系與聲道。";
+				return;
+			}
 			string singer = txtSingerList.Text;
 			if (Strings.InStr(singer, "&") > 0)
 			{

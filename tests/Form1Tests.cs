@@ -183,6 +183,8 @@ namespace GalraVia.Tests
 			form.txtTitle.Text = "新歌";
 			form.txtSingerList.Text = "歌手甲&樂團乙";
 			form.txtWord.Text = "2";
+			form.btnSave.PerformClick();
+			Assert.Equal(3L, query(Main.conn, "SELECT COUNT(*) FROM Tbl_Song"));
 			form.cmbSex.SelectedIndex = 0;
 			form.cmbType.SelectedIndex = 1;
 			form.cmbChannel.SelectedIndex = 0;
