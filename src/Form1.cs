@@ -273,8 +273,8 @@ namespace GalraVia
 			dbView.Items[serial - 1] = newItem;
 			
 			// A non-numeric or zero word count marks the entry red and not OK, the same as an
-			// empty title or singer list.
-			if (newsong.Title == "" | newsong.SingerList == "" | newsong.Word == 0)
+			// empty title, singer list or language.
+			if (newsong.Title == "" | newsong.SingerList == "" | newsong.Word == 0 | newsong.Lang == "")
 			{
 				dbView.Items[serial - 1].ForeColor = Color.Red;
 				newsong.isOK = false;
@@ -556,7 +556,8 @@ namespace GalraVia
 					addSong[goodSong].dir = dir;
 					addSong[goodSong].filename = filename;
 					
-					if (title == "" | singer == "" | pgnage == "")
+					// A language that is not one of cmbType's items has no Song_Type to be stored as.
+					if (title == "" | singer == "" | cmbType.Items.IndexOf(pgnage) < 0)
 					{
 						// goodSong was just incremented and the item just appended, so row
 						// goodSong - 1 is the item added in this pass, provided the list was empty

@@ -100,7 +100,7 @@ namespace GalraVia.Tests
 			form.cmbB3.Text = "語系";
 			form.cmbB4.Text = "性別";
 			string sub = Directory.CreateDirectory(Path.Combine(dir, "sub")).FullName;
-			string[] names = {"歌手甲&歌手乙_Love Song 情歌_國語_男.mp4", "單名.mp4", "歌手丙_舞曲(MV).MKV", Path.Combine("sub", "歌手丁_說明"), Path.Combine("sub", "歌手丁_片段.mp")};
+			string[] names = {"歌手甲&歌手乙_Love Song 情歌_國語_男.mp4", "單名.mp4", "歌手丙_舞曲(MV)_華語.MKV", Path.Combine("sub", "歌手丁_說明"), Path.Combine("sub", "歌手丁_片段.mp")};
 			foreach (string name in names)
 			{
 				File.WriteAllText(Path.Combine(dir, name), "");
@@ -239,6 +239,8 @@ namespace GalraVia.Tests
 			drop();
 			select(1);
 			form.txtSingerList.Text = "歌手丙、歌手丁";
+			form.btnSave.PerformClick();
+			Assert.Equal(Color.Red, form.dbView.Items[1].ForeColor);
 			form.cmbType.SelectedIndex = 1;
 			form.btnSave.PerformClick();
 			Assert.Equal(new[] {"10005", "台語", "3", "女", "歌手丙&歌手丁", "舞曲(MV)"}, row(1));
