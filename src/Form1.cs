@@ -869,7 +869,13 @@ namespace GalraVia
 		private void btnNew_Click(object sender, EventArgs e)
 		{
 			clearEditArea();
-			txtID.Text = (lastSongID() + 1).ToString();
+			long lastID = lastSongID();
+			// The add list's songs already hold the IDs after the database's last one.
+			if (nowInAddMode & newCount > 0)
+			{
+				lastID = Math.Max(lastID, Conversions.ToLong(addSong[newCount].ID));
+			}
+			txtID.Text = (lastID + 1).ToString();
 			setEditMode(2);
 		}
 
@@ -896,7 +902,11 @@ namespace GalraVia
 			setBtnSave(false);
 			isEdit = false;
 			setEditMode(0);
-			initInterface(0);
+			// The add list stays on screen until it is added to the database.
+			if (!nowInAddMode)
+			{
+				initInterface(0);
+			}
 		}
 
 		/// <summary>

@@ -270,12 +270,20 @@ namespace GalraVia.Tests
 		public void J9_AddToDatabaseWritesOnlyTheGoodSongs()
 		{
 			drop();
+			form.btnNew.PerformClick();
+			form.txtTitle.Text = "新歌";
+			form.txtSingerList.Text = "歌手甲";
+			form.cmbSex.SelectedIndex = 0;
+			form.cmbType.SelectedIndex = 0;
+			form.cmbChannel.SelectedIndex = 0;
+			form.btnSave.PerformClick();
+			Assert.Equal(2, form.dbView.Items.Count);
 			form.btnAddtoDB.PerformClick();
 			Assert.Equal("歌手甲、歌手乙", query(Main.conn, "SELECT Song_SingerList FROM Tbl_Song WHERE Song_ID = '10004' AND Song_Singer = 1 AND Song_Type = 1 AND Song_Channel = 1 AND Song_Word = 4 AND Song_Path = @p0", dir));
 			Assert.Equal(1L, query(Main.conn, "SELECT Singer_Sex FROM Tbl_Singer WHERE Singer_ID = 1"));
 			Assert.Equal(0L, query(Main.conn, "SELECT COUNT(*) FROM Tbl_Song WHERE Song_ID = '10005'"));
 			Assert.Equal("已加入 1 首歌曲到資料庫。", form.labStatus.Text);
-			Assert.Equal(4, form.dbView.Items.Count);
+			Assert.Equal(5, form.dbView.Items.Count);
 		}
 	}
 }
