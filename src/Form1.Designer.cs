@@ -65,6 +65,8 @@ namespace GalraVia
 			cmbType.Items.AddRange(new object[] {"國語", "台語", "粵語", "日語", "英語", "客語", "原住民語", "韓語", "兒歌", "其它"});
 			cmbChannel.Items.AddRange(channels);
 			string[] captions = {"編號", "曲名", "歌手", "字數", "性別", "語系", "聲道", "檔名", "路徑"};
+			// 編號只供顯示：儲存與刪除都以它找歌曲
+			txtID.ReadOnly = true;
 			Control[] editors = {txtID, txtTitle, txtSingerList, txtWord, cmbSex, cmbType, cmbChannel, txtFilename, txtPath};
 			for (int i = 0; i < editors.Length; i++)
 			{

@@ -148,6 +148,10 @@ namespace GalraVia.Tests
 			seedSongs();
 			start();
 			select(0);
+			// 在編號欄打字不會換掉要更新的歌曲
+			var key = Message.Create(form.txtID.Handle, 0x102, (IntPtr)'2', IntPtr.Zero);
+			typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form.txtID, new object[] {key});
+			Assert.Equal("10001", form.txtID.Text);
 			form.txtTitle.Text = "新歌";
 			form.txtSingerList.Text = "新人&歌手甲";
 			form.cmbSex.SelectedIndex = 1;
