@@ -425,7 +425,7 @@ namespace GalraVia
 					}
 					
 					goodSong++;
-					string pgnage = "";
+					string lang = "";
 					string singer = "";
 					int sex = 0;
 					string title = "";
@@ -434,7 +434,7 @@ namespace GalraVia
 					switch (cmbB1.Text)
 					{
 						case "語系":
-							pgnage = parseName[0].Trim();
+							lang = parseName[0].Trim();
 							break;
 						case "歌手":
 							singer = parseName[0].Trim();
@@ -455,7 +455,7 @@ namespace GalraVia
 					switch (cmbB2.Text)
 					{
 						case "語系":
-							pgnage = parseName[1].Trim();
+							lang = parseName[1].Trim();
 							break;
 						case "歌手":
 							singer = parseName[1].Trim();
@@ -478,7 +478,7 @@ namespace GalraVia
 						switch (cmbB3.Text)
 						{
 							case "語系":
-								pgnage = parseName[2].Trim();
+								lang = parseName[2].Trim();
 								break;
 							case "歌手":
 								singer = parseName[2].Trim();
@@ -502,7 +502,7 @@ namespace GalraVia
 						switch (cmbB4.Text)
 						{
 							case "語系":
-								pgnage = parseName[3].Trim();
+								lang = parseName[3].Trim();
 								break;
 							case "歌手":
 								singer = parseName[3].Trim();
@@ -523,7 +523,7 @@ namespace GalraVia
 					
 					// 加入 ListView 與暫存陣列
 					var newItem = new ListViewItem("待編");
-					newItem.SubItems.Add(pgnage);
+					newItem.SubItems.Add(lang);
 					newItem.SubItems.Add(Main.CountTextWords(title).ToString());
 					newItem.SubItems.Add(shortSex[sex]);
 					newItem.SubItems.Add(singer.Replace("&", "、"));  // 顯示用所有歌手
@@ -534,7 +534,7 @@ namespace GalraVia
 					// Example: last ID 1000 with the second of three files rejected gives
 					// 1001 and 1002.
 					addSong[goodSong].ID = (lastSongId + goodSong).ToString();
-					addSong[goodSong].Lang = pgnage;
+					addSong[goodSong].Lang = lang;
 					addSong[goodSong].SingerList = singer;
 					addSong[goodSong].Sex = sex;
 					// Singer 只取第一個歌手（用於資料庫）
@@ -557,7 +557,7 @@ namespace GalraVia
 					addSong[goodSong].filename = filename;
 					
 					// A language that is not one of cmbType's items has no Song_Type to be stored as.
-					if (title == "" | singer == "" | cmbType.Items.IndexOf(pgnage) < 0)
+					if (title == "" | singer == "" | cmbType.Items.IndexOf(lang) < 0)
 					{
 						// goodSong was just incremented and the item just appended, so row
 						// goodSong - 1 is the item added in this pass, provided the list was empty
