@@ -87,10 +87,10 @@ namespace GalraVia
 
 		public void getData(string id)
 		{
-			string svrSql = "Select * FROM qty_SongNew WHERE ID = @id";
-			var cmdServer = new SqliteCommand(svrSql, Main.conn);
-			cmdServer.Parameters.AddWithValue("@id", id ?? "");
-			var reader = cmdServer.ExecuteReader();
+			string sql = "Select * FROM qty_SongNew WHERE ID = @id";
+			var cmd = new SqliteCommand(sql, Main.conn);
+			cmd.Parameters.AddWithValue("@id", id ?? "");
+			var reader = cmd.ExecuteReader();
 			setEditMode(0);
 			if (reader.Read())
 			{
