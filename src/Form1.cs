@@ -89,7 +89,7 @@ namespace GalraVia
 		{
 			string sql = "Select * FROM qty_SongNew WHERE ID = @id";
 			var cmd = new SqliteCommand(sql, Main.conn);
-			cmd.Parameters.AddWithValue("@id", id ?? "");
+			cmd.Parameters.AddWithValue("@id", id);
 			var reader = cmd.ExecuteReader();
 			setEditMode(0);
 			if (reader.Read())
@@ -624,7 +624,7 @@ namespace GalraVia
 				string delKey = txtID.Text;
 				string delSql = "DELETE FROM Tbl_Song WHERE Song_ID = @id";
 				var delCmd = new SqliteCommand(delSql, Main.conn);
-				delCmd.Parameters.AddWithValue("@id", delKey ?? "");
+				delCmd.Parameters.AddWithValue("@id", delKey);
 				if (delCmd.ExecuteNonQuery() > 0)
 				{
 					labStatus.Text = "已成功刪除歌曲。";
