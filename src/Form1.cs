@@ -608,7 +608,7 @@ namespace GalraVia
 					int i = dbView.SelectedIndices[0] + 1;
 					// Shift entries left to close the gap so addSong stays aligned with the
 					// ListView rows, then clear the last slot before the count shrinks.
-					for (int j = i, loopTo = newCount - 1; j <= loopTo; j += 1)
+					for (int j = i; j < newCount; j++)
 						addSong[j] = addSong[j + 1];
 					addSong[newCount] = new SongData();
 					newCount -= 1;
@@ -647,9 +647,7 @@ namespace GalraVia
 			// first symbol of its code; characters without a row are dropped, so the result can be
 			// shorter than the title. Each character runs its own query.
 			string juyin = "";
-			int i;
-			var loopTo = Title.Length - 1;
-			for (i = 0; i <= loopTo; i++)
+			for (int i = 0; i < Title.Length; i++)
 			{
 				string word = Title.Substring(i, 1);
 				string sql = "SELECT Spe_Juyin FROM Tbl_Spell WHERE Spe_CWord = @c";
@@ -706,11 +704,10 @@ namespace GalraVia
 		/// </summary>
 		public long getSingerID(string Singer, int Sex)
 		{
-			string sql = "";
 			long singerId = 0;
 			
 			// 先查找是否存在該歌手
-			sql = "SELECT Singer_ID FROM Tbl_Singer WHERE Singer_Name = @name AND Singer_Sex = @sex";
+			string sql = "SELECT Singer_ID FROM Tbl_Singer WHERE Singer_Name = @name AND Singer_Sex = @sex";
 			using (var cmd = new SqliteCommand(sql, Main.conn))
 			{
 				cmd.Parameters.AddWithValue("@name", Singer);
