@@ -402,12 +402,12 @@ namespace GalraVia
 				}
 				reader.Close();
 				
-				int ngCount = goodSong;
+				int fileCount = goodSong;
 				goodSong = 0;
-				addSong = new SongData[ngCount + 1];
+				addSong = new SongData[fileCount + 1];
 				
 				// 處理每個檔案
-				for (int i = 1; i <= ngCount; i++)
+				for (int i = 1; i <= fileCount; i++)
 				{
 					string file = goodFile[i];
 					string filename = Path.GetFileName(file);
