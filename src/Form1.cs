@@ -179,7 +179,7 @@ namespace GalraVia
 
 		public void saveData()
 		{
-			string newKey = txtID.Text;
+			string saveKey = txtID.Text;
 			string singer = txtSingerList.Text;
 			// The edit box uses "&" between singers and the database uses "、". Only the first
 			// singer is looked up in Tbl_Singer, while the whole list is saved. Example: "A&B"
@@ -215,7 +215,7 @@ namespace GalraVia
 				cmd.Parameters.AddWithValue("@path", txtPath.Text);
 				cmd.Parameters.AddWithValue("@juyin", juyin);
 				cmd.Parameters.AddWithValue("@stroke", stroke);
-				cmd.Parameters.AddWithValue("@id", newKey);
+				cmd.Parameters.AddWithValue("@id", saveKey);
 				if (cmd.ExecuteNonQuery() > 0)
 				{
 					labStatus.Text = "更新成功";
