@@ -117,7 +117,7 @@ namespace GalraVia.Tests
 		}
 
 		[Fact]
-		public void J1_StartListsEverySong()
+		public void StartListsEverySong()
 		{
 			seedSongs();
 			start();
@@ -126,7 +126,7 @@ namespace GalraVia.Tests
 		}
 
 		[Fact]
-		public void J2_PickingASongFillsTheEditAreaAndChecksItsFile()
+		public void PickingASongFillsTheEditAreaAndChecksItsFile()
 		{
 			seedSongs();
 			start();
@@ -143,7 +143,7 @@ namespace GalraVia.Tests
 		}
 
 		[Fact]
-		public void J3_SavingASongUpdatesItAndCreatesOrResexesTheSinger()
+		public void SavingASongUpdatesItAndCreatesOrResexesTheSinger()
 		{
 			seedSongs();
 			start();
@@ -166,7 +166,7 @@ namespace GalraVia.Tests
 		}
 
 		[Fact]
-		public void J4_DeletingASongAfterYesRemovesIt()
+		public void DeletingASongAfterYesRemovesIt()
 		{
 			seedSongs();
 			start();
@@ -178,7 +178,7 @@ namespace GalraVia.Tests
 		}
 
 		[Fact]
-		public void J5_NewSongTakesTheNextIdAndIsInserted()
+		public void NewSongTakesTheNextIdAndIsInserted()
 		{
 			seedSongs();
 			start();
@@ -198,7 +198,7 @@ namespace GalraVia.Tests
 		}
 
 		[Fact]
-		public void J5_NewSongInAnEmptyDatabaseStartsAtSongIDDigits()
+		public void NewSongInAnEmptyDatabaseStartsAtSongIDDigits()
 		{
 			start();
 			form.btnNew.PerformClick();
@@ -206,7 +206,7 @@ namespace GalraVia.Tests
 		}
 
 		[Fact]
-		public void J6_DropRecognizesVideoNamesIntoTheChosenFields()
+		public void DropRecognizesVideoNamesIntoTheChosenFields()
 		{
 			Assert.Equal(DragDropEffects.Copy, drop().Effect);
 			Assert.Equal("辨識結果：成功 2 首歌曲，失敗 3 首歌曲。", form.labStatus.Text);
@@ -224,7 +224,7 @@ namespace GalraVia.Tests
 		}
 
 		[Fact]
-		public void J6_DropOfMoreThan2000VideosListsThemAll()
+		public void DropOfMoreThan2000VideosListsThemAll()
 		{
 			start();
 			string many = Directory.CreateDirectory(Path.Combine(dir, "many")).FullName;
@@ -238,7 +238,7 @@ namespace GalraVia.Tests
 		}
 
 		[Fact]
-		public void J7_CorrectedSongIsStoredBackWithItsFirstSinger()
+		public void CorrectedSongIsStoredBackWithItsFirstSinger()
 		{
 			drop();
 			select(1);
@@ -258,7 +258,7 @@ namespace GalraVia.Tests
 		}
 
 		[Fact]
-		public void J8_RemovingARecognizedSongKeepsTheRestAligned()
+		public void RemovingARecognizedSongKeepsTheRestAligned()
 		{
 			drop();
 			select(0);
@@ -271,7 +271,7 @@ namespace GalraVia.Tests
 		}
 
 		[Fact]
-		public void J9_AddToDatabaseWritesOnlyTheGoodSongs()
+		public void AddToDatabaseWritesOnlyTheGoodSongs()
 		{
 			drop();
 			form.btnNew.PerformClick();
